@@ -364,6 +364,7 @@ public class Chunk {
     var floor = layers["floor"];
     var back = layers["mirror"];
     string tileKey = string.Empty;
+    var lineDir = Tile.Dir.NONE;
     var mp = new Pos();
 
     // Create mirrored floor lines
@@ -374,7 +375,7 @@ public class Chunk {
       // A side counts as an edge when its neighbour is empty or has a different space key; y
       // bounds grow to cover the painted line.
       if (tileKey == "SpaceA" || tileKey == "SpaceB" || tileKey == "SpaceAOff" || tileKey == "SpaceBOff") {
-        var lineDir = Tile.Dir.NONE;
+        lineDir = Tile.Dir.NONE;
         for (int d = 0; d < Tile.DIRS.Length; d++) {
           var op = p.Dir(Tile.DIRS[d]);
           if (!floor.ContainsKey(op) || floor[op] != tileKey) {
@@ -405,7 +406,7 @@ public class Chunk {
     var pos = leftMost;
     bool ha = false;
     var dir = Tile.Dir.RIGHT;
-    var lineDir = Tile.Dir.UP;
+    lineDir = Tile.Dir.UP;
     int a = 0;
     while (tileKey != null && a++ < 1000) {
       PaintMirror(pos, lineDir, floor, back);

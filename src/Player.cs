@@ -1204,9 +1204,7 @@ public class Player : Actor {
 		
 		SetPhysActive(true);
 		stats.onFloor = stats.onFloorGrace;
-		// After a revive, gravity stays off despite SetPhysActive(true) until something else
-		// restores it.
-		body.gravityScale = 0f;
+		anim.SetScene("walk" + world + DIR_TO_STRING[facing],false,String.Empty);
 		SoundManager.QueueSound("revive",1,String.Empty);
 	}
 
@@ -1267,7 +1265,7 @@ public class Player : Actor {
 		}
 	}
 
-	public void SetCheckpoint(Checkpoint c,bool animate) {
+	public void SetCheckpoint(Checkpoint c,bool animate = false) {
 		// The previous active checkpoint is released before the new one is selected and saved.
 		if(checkpoint != null && checkpoint.active) {
 			checkpoint.Unlocked();

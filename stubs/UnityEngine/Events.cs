@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine, not the engine: events with runtime listeners.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events {
+  public delegate void UnityAction();
+
+  public class UnityEvent {
+    readonly List<UnityAction> listeners = new List<UnityAction>();
+
+    public void AddListener(UnityAction call) => listeners.Add(call);
+    public void RemoveAllListeners() => listeners.Clear();
+
+    public void Invoke() {
+      foreach (UnityAction call in listeners.ToArray()) call();
+    }
+  }
+}
