@@ -56,9 +56,6 @@ public class Bat : Actor {
   }
 
   public void Hit(Collision2D c){
-    if (anim.name == "hide"){
-      return;
-    }
     // A stomp is the player swapping, or above the body's middle (below it in world B).
     float middle = transform.localPosition.y + bc.offset.y;
     if (Tile.gc.player.state == Player.State.SWAP

@@ -7,8 +7,8 @@ using UnityEngine;
 /// </summary>
 public class Spikes : Tile {
   public static Vector2 SENSOR_SIZE = new Vector2(14f, 6f);
-  // The floor cell's top is 8 above its centre; the sensor starts just below it.
-  public static Vector2 SENSOR_OFFSET = new Vector2(0f, 10f);
+  // The floor cell's top is 8 above its centre; the sensor stands on it, out of world B's reach.
+  public static Vector2 SENSOR_OFFSET = new Vector2(0f, 11f);
 
   public Spikes(string id, Pos p, Chunk chunk) : base(id, p, "floor", chunk) {
     AddFloor();

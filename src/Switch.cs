@@ -7,9 +7,6 @@ using UnityEngine;
 /// </summary>
 public class Switch : Tile {
   public bool defaultOn;
-  // Player colliders inside the trigger: each of them sends an enter, the switch flips on the
-  // first.
-  public int contacts;
 
   public Switch(string id, Pos p, Chunk chunk) : base(id, p, "entity", chunk) {
     // GetSprite has set the world from the prefab; the id ends in On or Off.
@@ -17,8 +14,7 @@ public class Switch : Tile {
     collider = gameObject.GetComponent<BoxCollider2D>();
     collider.isTrigger = true;
     map.colliderTileLookup[collider] = this;
-    map.AddColliderEnter(collider, Enter);
-    map.AddColliderExit(collider, Exit);
+    map.AddColliderEnter(collider, Hit);
     anim = map.AddAnim(renderer, Lib.inst.switchScenes, StateScene(), false, 0, true);
   }
 
@@ -30,19 +26,7 @@ public class Switch : Tile {
     return (on ? "on" : "off") + world;
   }
 
-  public void Enter(Collider2D c) {
-    if (contacts++ == 0) {
-      Hit();
-    }
-  }
-
-  public void Exit(Collider2D c) {
-    if (contacts > 0) {
-      contacts--;
-    }
-  }
-
-  public void Hit() {
+  public void Hit(Collider2D c) {
     map.ToggleSwitch(this);
     anim.SetScene(StateScene());
     SoundManager.QueueSound("switch");
@@ -66,7 +50,6 @@ public class Switch : Tile {
   }
 
   public override void Reset() {
-    contacts = 0;
     // Map.Reset has cleared the settings, so this is the default look.
     anim.SetScene(StateScene());
   }
