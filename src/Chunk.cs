@@ -289,8 +289,10 @@ public class Chunk {
                 }
               } else if (tileKey.Contains("Gem")) {
                 gemsTotal++;
-                // Gem save key is chunk name, position text and tile key joined.
-                if (PlayerPrefs.GetInt(name + p + tileKey, 0) == 1)
+                // Gem save key is chunk name, position text and the name the tile is built with
+                // (no '%' or '+'; "Gem" is built as "GemA").
+                var gemKey = tileKey.TrimEnd('%', '+');
+                if (PlayerPrefs.GetInt(name + p + (gemKey == "Gem" ? "GemA" : gemKey), 0) == 1)
                   gemsCollected++;
               } else if (tileKey.Contains("Player")) {
                 checkpoint = p;
@@ -432,7 +434,8 @@ public class Chunk {
           if (!ha) {
             if (tileKey == "Spikes") {
               floor[pos] = "SpikesLeft";
-              ha = true;
+              // A single spike has no right end.
+              ha = floor[pos.Dir(dir)] == "Spikes";
             }
           } else if (floor[pos.Dir(dir)] != "Spikes") {
             floor[pos] = "SpikesRight";
