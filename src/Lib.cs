@@ -42,6 +42,7 @@ public class Lib : MonoBehaviour {
   const int BACKGROUND_COUNT = 16;
   const int FRAMES = 4;
   const int PIPE_COUNT = 10;
+  const int DOOR_FRAMES = 18;
   static readonly string[] LAYERS = {
     "tileA", "tileB", "tileC", "floorA", "floorB", "ledgeA", "ledgeB", "flapUpA", "flapUpB",
     "flapDownA", "flapDownB", "playerA", "playerB", "detector", "playerSwap"
@@ -143,8 +144,9 @@ public class Lib : MonoBehaviour {
     backgroundA = Blanks("backgroundA", BACKGROUND_COUNT);
     backgroundB = Blanks("backgroundB", BACKGROUND_COUNT);
 
-    doorAOpening = new List<Sprite>(Blanks("doorAOpening", 12));
-    doorAClosing = new List<Sprite>(Blanks("doorAClosing", 12));
+    // Door.UpdateBarrier moves the barrier Door.SIZE_STEP a frame: 18 frames span its height.
+    doorAOpening = new List<Sprite>(Blanks("doorAOpening", DOOR_FRAMES));
+    doorAClosing = new List<Sprite>(Blanks("doorAClosing", DOOR_FRAMES));
     checkpointNums = new SpriteList { list = new List<Sprite>(Blanks("checkpointNum", 10, 8, 12)) };
   }
 
