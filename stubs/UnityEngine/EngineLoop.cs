@@ -38,7 +38,6 @@ namespace UnityEngine {
       Run(snap, "LateUpdate");
       foreach (AudioSource s in sources.ToArray()) s.Advance(Time.deltaTime);
       ProcessDestroys();
-      Input.EndFrame();
       Time.frameCount++;
       return !quit;
     }

@@ -15,7 +15,6 @@ namespace UnityEngine {
     public static string dataPath { get; set; } = AppContext.BaseDirectory.TrimEnd('/', '\\');
     public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
     public static int targetFrameRate { get; set; } = -1;
-    public static bool isEditor => false;
 
     // The frame loop stops after this frame.
     public static void Quit() => EngineLoop.quit = true;
@@ -26,10 +25,7 @@ namespace UnityEngine {
 
     // Nothing to pause or draw in a headless run.
     public static void Break() { }
-    public static void DrawLine(Vector3 start, Vector3 end) { }
     public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-    public static void DrawRay(Vector3 start, Vector3 dir) { }
-    public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
   }
 
   // Kept in the file at filePath (none: memory only): one line per key, "i" or "s", key, value,
@@ -64,13 +60,6 @@ namespace UnityEngine {
 
     public static void SetString(string key, string value) {
       prefs[key] = (false, value ?? "");
-      Save();
-    }
-
-    public static bool HasKey(string key) => prefs.ContainsKey(key);
-
-    public static void DeleteAll() {
-      prefs.Clear();
       Save();
     }
 

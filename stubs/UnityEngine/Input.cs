@@ -12,7 +12,7 @@ namespace UnityEngine {
   public static class Input {
     static HashSet<KeyCode> held = new HashSet<KeyCode>();
     static Vector3 mouse;
-    static bool mouseDown, mouseBefore;
+    static bool mouseDown;
 
     // What is held from now on (replaces the held set).
     public static void SetHeld(params KeyCode[] keys) => held = new HashSet<KeyCode>(keys);
@@ -35,17 +35,11 @@ namespace UnityEngine {
     }
 
     public static bool GetMouseButton(int button) => button == 0 && mouseDown;
-    public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown && !mouseBefore;
-    public static bool GetMouseButtonUp(int button) => button == 0 && !mouseDown && mouseBefore;
-
-    internal static void EndFrame() {
-      mouseBefore = mouseDown;
-    }
 
     internal static void Reset() {
       held = new HashSet<KeyCode>();
       mouse = Vector3.zero;
-      mouseDown = mouseBefore = false;
+      mouseDown = false;
     }
   }
 }

@@ -168,8 +168,6 @@ namespace UnityEngine {
   }
 
   public static class Mathf {
-    public const float PI = (float)Math.PI;
-    public const float Infinity = float.PositiveInfinity;
 
     public static float Abs(float f) => Math.Abs(f);
     public static int Abs(int i) => Math.Abs(i);
@@ -183,14 +181,6 @@ namespace UnityEngine {
     public static int Min(int a, int b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
-    public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
-    public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
-    // Unity gives 1 for zero.
-    public static float Sign(float f) => f >= 0f ? 1f : -1f;
-    public static float Sin(float f) => (float)Math.Sin(f);
-    public static float Cos(float f) => (float)Math.Cos(f);
-    public static bool Approximately(float a, float b) =>
-      Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8);
   }
 
   public struct Rect {
@@ -203,10 +193,6 @@ namespace UnityEngine {
       this.x = x; this.y = y; this.width = width; this.height = height;
     }
 
-    public float xMin => x;
-    public float yMin => y;
-    public float xMax => x + width;
-    public float yMax => y + height;
     public Vector2 size => new Vector2(width, height);
 
     public override string ToString() =>

@@ -34,21 +34,6 @@ namespace UnityEngine {
       return i;
     }
 
-    public static string LayerToName(int layer) {
-      foreach (KeyValuePair<string, int> kv in names) {
-        if (kv.Value == layer) return kv.Key;
-      }
-      return "";
-    }
-
-    public static int GetMask(params string[] layerNames) {
-      int m = 0;
-      foreach (string n in layerNames) {
-        int i = NameToLayer(n);
-        if (i >= 0) m |= 1 << i;
-      }
-      return m;
-    }
   }
 
   // A collider's world shape: an axis-aligned box, or a circle (min/max bound it).
