@@ -127,6 +127,22 @@ public class HazardTests {
     Assert.True(b.transform.localPosition.x < x - 8);
   }
 
+  // A jump that comes down on the bat kills it; meeting it side-on kills the player.
+  [Theory]
+  [InlineData(300, "event: Kill BatA")]
+  [InlineData(-1, "DEATH")]
+  public void BatDiesWhenStompedAndKillsSideOn(int jumpFrame, string line) {
+    var run = Run(new[] {
+      "..P.......................x..........#",
+      "......................................#",
+      "=======================================",
+    }, "entity:BatA");
+    for (int f = 0; f < 400; f++) {
+      run.Frames(1, f == jumpFrame ? new[] { KeyCode.UpArrow } : new KeyCode[0]);
+    }
+    Assert.Contains(line, run.Out);
+  }
+
   [Fact]
   public void EndCannonPlaysTheEndingAndQuits() {
     var run = Run(new[] {

@@ -43,6 +43,17 @@ public class MoveTests {
     Assert.True(r.Pos.x < x - 40);
   }
 
+  // A jump rises about 28 (above); a spring throws him at 1.5 times the speed, about 63.
+  [Fact]
+  public void SpringThrowsThePlayerHigherThanAJump() {
+    var r = Run(new[] { ".P...s......", "============" },
+      new Dictionary<char, string> { { 's', "entity:SpringA" } });
+    float top = 0;
+    Assert.True(r.Until(() => { top = Mathf.Max(top, r.Pos.y); return top > 8 && r.player.stats.onFloor > 0; }, 200));
+    Assert.InRange(top, 55, 70);
+    Assert.Contains("sound: spring", r.Out);
+  }
+
   [Fact]
   public void MapEndAndKeyTurnThePlayerAndHeJumpsOnlyFromTheFloor() {
     var r = Run(new[] { ".P......", "========" });
