@@ -12,7 +12,6 @@ public class Bullet : Actor {
   // A cell no chunk builds, so Tile.Kill never removes another tile's tileLookup entry.
   public static Pos NOWHERE = new Pos(-1, -1);
   public Shooter source;
-  public bool expired;
 
   public Bullet(Chunk chunk) : base("Bullet", NOWHERE, chunk){
   }
@@ -34,7 +33,7 @@ public class Bullet : Actor {
   }
 
   public override void Main(){
-    if (expired || !Tile.gc.OnScreen(transform.localPosition, SCREEN_MARGIN)){
+    if (!Tile.gc.OnScreen(transform.localPosition, SCREEN_MARGIN)){
       Kill();
       return;
     }
@@ -55,12 +54,7 @@ public class Bullet : Actor {
     }
   }
 
-  /// <summary>
-  /// Map.Reset runs while walking the tile list, so the shot is disarmed now and killed on its next
-  /// Main.
-  /// </summary>
   public override void Reset(){
-    expired = true;
-    collider.enabled = false;
+    Kill();
   }
 }

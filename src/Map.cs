@@ -497,7 +497,7 @@ public class Map {
     foreach (Chunk c in chunkList) {
       c.Reset();
     }
-    allTiles.ForEach( t => { t.Reset(); } );
+    new List<Tile>(allTiles).ForEach( t => { t.Reset(); } );
   }
 
   public void AddAreaTrigger(Pos p, AreaTrigger call) {

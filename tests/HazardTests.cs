@@ -96,6 +96,21 @@ public class HazardTests {
     }
   }
 
+  // The runner catches the player far from its home column, which has left the map's window
+  // by then: the revive's reset kills it.
+  [Fact]
+  public void ReviveKillsARunnerThatChasedFarFromHome() {
+    var run = Run(new[] {
+      "...x.........P" + new string('.', 66),
+      new string('=', 80),
+    }, "entity:RunnerA");
+    Runner r = Find<Runner>(run);
+    Assert.True(run.Until(() => run.gc.state == GameController.State.CHECKPOINT_PROMPT, 900));
+    run.Press("continue");
+    Assert.Equal("dead", r.id);
+    Assert.DoesNotContain(r, run.gc.map.actors);
+  }
+
   [Fact]
   public void ShooterFiresAtThePlayerInSight() {
     // 'x' faces the player; 'k' faces away from it.
