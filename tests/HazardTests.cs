@@ -46,6 +46,7 @@ public class HazardTests {
     Assert.Equal(GameController.State.CHECKPOINT_PROMPT, run.gc.state);
     run.Press("continue");
     Assert.True(run.player.active);
+    Assert.Equal("walkARight", run.player.anim.name);
     Assert.Equal(GameController.State.NORMAL, run.gc.state);
     Assert.Equal(before[0].x, run.Pos.x, 0);
     // The revived player runs, jumps and falls off the ledge as it did at the start.
