@@ -36,17 +36,24 @@ public class GameRun {
     : this(chunks.Select((c, i) => ("c" + i, c)).ToDictionary(p => p.Item1, p => p.Item2)) {
   }
 
+  // The shipped debugging level (Resources/Levels/test.xml), as the host's --debugging plays it.
+  public GameRun() {
+    dir = null;
+    Start(Path.GetTempFileName());
+  }
+
   // A new game on the same levels and saved prefs, as after quitting and starting again.
   public void Start(string prefs = null) {
     EngineLoop.Reset();
     Console.SetOut(log);
-    Application.dataPath = Path.Combine(dir, "Assets");
+    Application.dataPath = dir == null ? AppContext.BaseDirectory : Path.Combine(dir, "Assets");
     PlayerPrefs.filePath = prefs ?? PlayerPrefs.filePath;
     new GameObject("Main Camera").AddComponent<Camera>();
     GameObject root = new GameObject("Game");
     root.AddComponent<Lib>();
     gc = root.AddComponent<GameController>();
-    gc.chunkListTest = true;
+    gc.chunkListTest = dir != null;
+    gc.debugging = dir == null;
     Frames(1);
   }
 

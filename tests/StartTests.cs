@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -23,5 +25,23 @@ public class StartTests {
     Assert.Equal(Player.State.IDLE, run.player.state);
     Assert.True(run.player.stats.onFloor > 0);
     Assert.True(run.Pos.x > GameRun.X(45));
+  }
+
+  // Every tile key Tile.CreateTile knows is in the debugging level: the camera sweeps the whole
+  // map so every strip is built, and no scene or member is missing on the way.
+  [Fact]
+  public void DebuggingLevelBuildsEveryTile() {
+    var run = new GameRun();
+    var built = new HashSet<string>();
+    for (float x = run.gc.camControl.cam.transform.position.x; x < Map.width * 16; x += 64) {
+      run.gc.camControl.cam.transform.localPosition = new Vector3(x, 0, -10);
+      run.gc.map.ChunkCheck();
+      built.UnionWith(run.gc.map.allTiles.Select(t => t.GetType().Name));
+    }
+    Assert.Equal(Map.width - 1, run.gc.map.rightX);
+    Assert.Subset(built, new HashSet<string> { "AnimTile", "Bat", "Bird", "Checkpoint", "Door",
+      "EndCannon", "Gem", "Mine", "Pipe", "Portal", "Runner", "Saw", "Shame", "Shooter", "Space",
+      "Spike", "Spikes", "Spring", "StopPole", "Switch", "Tile", "Walker" });
+    Assert.DoesNotContain("no anim scene", run.Out);
   }
 }
