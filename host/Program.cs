@@ -54,6 +54,8 @@ static class Program {
     }
 
     Application.targetFrameRate = 60;
+    Screen.width = 1920;
+    Screen.height = 1080;
     new GameObject("Main Camera").AddComponent<Camera>();
     GameObject root = new GameObject("Game");
     root.AddComponent<Lib>();
