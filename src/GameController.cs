@@ -47,7 +47,7 @@ public class GameController : MonoBehaviour {
     Chunk.gc = this;
     Anim.gc = this;
     Gem.tempCollect = new Dictionary<string, bool>();
-    gems = 0;
+    gems = debugging ? 0 : PlayerPrefs.GetInt("gems", 0);
     protectPhysicsUpdate = false;
 
     Tile.SetupWorldsAndMasking(Lib.inst);
@@ -102,6 +102,7 @@ public class GameController : MonoBehaviour {
     case State.PAN:
       RunAnims();
       camControl.Main();
+      map.ChunkCheck();
       if (--panCount <= 0) {
         Resume();
         panDone();
@@ -186,6 +187,10 @@ public class GameController : MonoBehaviour {
   }
 
   public void UnlockCheckpoint() {
+    // The gems left after the unlock are saved, as Gem saves each one collected.
+    if (!debugging) {
+      PlayerPrefs.SetInt("gems", gems);
+    }
     checkpointToUnlock.Unlock();
     checkpointToUnlock = null;
     ClosePopUps();

@@ -47,6 +47,7 @@ public class Gem : PathActor {
       tempCollect[chunkString] = true;
     } else {
       PlayerPrefs.SetInt(chunkString, 1);
+      PlayerPrefs.SetInt("gems", GameController.gems);
       chunk.gemsCollected++;
 
       GameController.TrackGameEvents("Gems");

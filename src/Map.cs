@@ -411,6 +411,17 @@ public class Map {
     int cameraRight = ca + LOOK_TILES;
     int cameraLeft = ca - LOOK_TILES;
 
+    // A window that no longer overlaps the built strips (a revive or a pan far away) collects them
+    // and starts again at the camera column, as the constructor seeds it.
+    if (cameraRight <= leftX || cameraLeft >= rightX) {
+      foreach (List<Tile> p in strips) {
+        p.ForEach(t => { if (t.active) t.GarbageCollect(); });
+      }
+      strips.Clear();
+      rightX = ca;
+      leftX = ca - 1;
+    }
+
     // Add more pieces if necessary
     stripSide = Tile.Dir.RIGHT;
 

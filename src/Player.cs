@@ -1055,6 +1055,9 @@ public class Player : Actor {
 		if((lastPipe.entryDir & (Dir.RIGHT | Dir.LEFT)) != 0) {
 			facing = lastPipe.entryDir;
 		}
+		if(swapTo != world) {
+			map.FlipFloorAnims(swapTo);
+		}
 		SetWorld(swapTo);
 		SetPhysActive(true);
 		

@@ -72,6 +72,22 @@ public class CheckpointTests {
     }
   }
 
+  // Gems collected in one game and not spent are there to spend in the next.
+  [Fact]
+  public void GemsHeldSurviveANewStartAndUnlock() {
+    var run = new GameRun(Level.Xml(new[] { "..Pgggggggggg", new string('=', 13) }),
+      Level.Xml(new[] { "....P", new string('=', 10) }));
+    Assert.True(run.Until(() => GameController.gems == 10, 300));
+    run.Start();
+    Assert.Equal(10, GameController.gems);
+    Prompt(run);
+    Assert.Contains("popup: unlock checkpoint 2 for 10 gems, 10 collected", run.Out);
+    run.Press("unlock");
+    Assert.Equal("c1", PlayerPrefs.GetString("checkpoint", null));
+    run.Start();
+    Assert.Equal(0, GameController.gems);
+  }
+
   [Fact]
   public void CollectedGemIsSavedCountedAndStaysCollected() {
     var run = new GameRun(Level.Xml(new[] { "..P..g.......", "=============" }));

@@ -56,6 +56,19 @@ public class HazardTests {
     }
   }
 
+  // Death 98 columns past the checkpoint: the revive's camera jump leaves the map's whole window.
+  [Fact]
+  public void ReviveFarBehindTheDeathRebuildsTheFloorAtTheCheckpoint() {
+    var run = Run(new[] { "..P", new string('=', 100) + "x" + new string('=', 29) }, "floor:Spikes");
+    float y = run.Pos.y;
+    Assert.True(run.Until(() => run.gc.state == GameController.State.CHECKPOINT_PROMPT, 1800));
+    Assert.True(run.Pos.x > GameRun.X(98));
+    run.Press("continue");
+    run.Frames(30);
+    Assert.Equal(y, run.Pos.y, 0);
+    Assert.InRange(run.Pos.x, GameRun.X(3), GameRun.X(6));
+  }
+
   [Fact]
   public void RunnerChasesThePlayerAndDiesOnSpikes() {
     // One spike cell (column 7) between the player and a runner facing it.

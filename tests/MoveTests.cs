@@ -172,6 +172,8 @@ public class MoveTests {
     Assert.Equal(W.B, r.player.world);
     Assert.Equal(-1, r.player.body.gravityScale);
     Assert.Equal(GameRun.X(10), r.Pos.x, 0);
+    // The floor lines built before the pipe show world B, as after a swap.
+    Assert.All(r.gc.map.floorAnims.Where(a => a.active && a.name != "off"), a => Assert.Equal("idleB", a.name));
     r.Frames(30);
     Assert.Equal(0, r.Pos.y, 0);
     Assert.True(r.Pos.x > GameRun.X(11));
@@ -199,6 +201,23 @@ public class MoveTests {
     r.Frames(30);
     Assert.True(r.Pos.x > GameRun.X(15));
     Assert.Equal(1, Count(r, "sound: portal"));
+  }
+
+  // The pair is past the built strips: they stream in while the camera pans, so he lands on the floor.
+  [Fact]
+  public void PortalToAPairFarAheadLandsOnTheFloor() {
+    var r = Run(new[] {
+      "..........o" + new string('.', 79) + "o" + new string('.', 29),
+      "",
+      ".P",
+      new string('=', 120),
+    }, new Dictionary<char, string> { { 'o', "entity:PortalA" } }, Conn(10, 0, 90, 0));
+    Assert.True(r.Until(() => r.gc.state == GameController.State.PAN, 200));
+    Assert.True(r.Until(() => r.gc.state == GameController.State.NORMAL, 40));
+    Assert.Contains("sound: portal-end", r.Out);
+    r.Frames(30);
+    Assert.Equal(0, r.Pos.y, 0);
+    Assert.True(r.Pos.x > GameRun.X(91));
   }
 
   // A world A portal paired with a world B one (on the floor row) crosses worlds; off, it does nothing.
