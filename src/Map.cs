@@ -364,8 +364,8 @@ public class Map {
   }
 
   /// <summary>
-  /// Fills columns only in one pass over the chunks starting at chunkLook; entries it does not
-  /// reach stay 0.
+  /// Fills columns in one pass over the chunks starting at chunkLook; entries it does not reach
+  /// stay 0.
   /// </summary>
   public int[] GetFloorY(int x, int length) {
     int[] outputY = new int[length];
@@ -381,7 +381,7 @@ public class Map {
           ind -= chunkList.Count;
         }
         Chunk ch = chunkList[ind];
-        if (x >= ch.x && x < ch.x + ch.width) {
+        while (y < length && x >= ch.x && x < ch.x + ch.width) {
           outputY[y] = ch.y + ch.floorXtoY[x - ch.x];
           y++;x++;
         }
@@ -428,7 +428,7 @@ public class Map {
     stripsMade = 0;
 
     // Each loop is capped at 100 steps per call, so a big camera jump fills in over several calls.
-    while (cameraRight > rightX && rightX < width - 1 && stripsMade++ < 100) {
+    while (cameraRight > rightX && rightX < width && stripsMade++ < 100) {
       List<Tile> stripTiles = new List<Tile>();
 
       // Track floor

@@ -175,9 +175,9 @@ public class Portal : Actor {
   /// </summary>
   public override void Reset(){
     if (name.Contains("Off")){
-      if (state == Portal.State.ON){ SwitchToggle(true); }
+      if (state == Portal.State.ON){ SwitchToggle(false); }
     } else if (state == Portal.State.OFF){
-      SwitchToggle(true);
+      SwitchToggle(false);
     }
   }
 

@@ -25,7 +25,7 @@ public class Shooter : Actor {
         rayOffset = new Vector2(bc.offset.x, bc.offset.y);
         break;
       case Tile.World.B:
-        rayOffset = new Vector2(bc.offset.x, bc.offset.y);
+        rayOffset = new Vector2(bc.offset.x, -bc.offset.y);
         break;
     }
     prop |= Tile.Prop.STOMP_DEATH;
@@ -73,7 +73,7 @@ public class Shooter : Actor {
     // body height.
     if (Tile.gc.player.state == Player.State.SWAP
         || Tile.gc.player.world == Tile.World.A && Tile.gc.player.transform.localPosition.y > transform.localPosition.y + bc.offset.y
-        || Tile.gc.player.world == Tile.World.B && Tile.gc.player.transform.localPosition.y < transform.localPosition.y + bc.offset.y
+        || Tile.gc.player.world == Tile.World.B && Tile.gc.player.transform.localPosition.y < transform.localPosition.y - bc.offset.y
       ){
       Death();
       SoundManager.QueueSound("stomp-enemy");

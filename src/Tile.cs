@@ -1111,7 +1111,8 @@ public class Tile {
         Recycler.Put(this.effector);
       }
       // The effector's collider was returned to the pool with the effector, so clearing it here
-      // keeps the block below from pooling it a second time. Its map entries are left as they are.
+      // keeps the block below from pooling it a second time.
+      map.colliderTileLookup.Remove(this.collider);
       this.collider = null;
     }
     
@@ -1213,10 +1214,9 @@ public class Tile {
 
   // Expand an existing tile. RIGHT only for now!
   public void Expand(int total) {
-    Pos p = this.pos;
+    Pos p = this.chunkPos;
 
-    // Each new tile is placed one cell further right from this tile's map position, although the
-    // constructor treats that position as chunk-local.
+    // Each new tile is placed one cell further right in the chunk.
     while (total-- > 0) {
       p = p.Dir(Dir.RIGHT);
       Tile newTile = new Tile(string.Empty, p, "tile", this.chunk);

@@ -35,6 +35,11 @@ public class LevelTests {
       Assert.Equal(i, c.index);
       Assert.Equal(p.y + p.rightMost.y, c.y + c.leftMost.y);
     }
+    // A span within one chunk gets every column's floor; Expand adds cells after the tile's own.
+    Assert.Equal(Enumerable.Range(11, 6).Select(x => run.gc.map.GetFloorY(x)), run.gc.map.GetFloorY(11, 6));
+    Tile t = Map.chunks["b"].tileLookup[new Pos(6, 0)];
+    t.Expand(1);
+    Assert.Equal(t.id, Map.chunks["b"].tileLookup[new Pos(7, 0)].id);
     Assert.Equal(3, Map.totalGems);
     // Both gems of a collected ("Gem" is the old name of GemA), then a new session counts them.
     Assert.True(run.Until(() => Map.chunks["a"].gemsCollected == 2, 200));

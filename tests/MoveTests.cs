@@ -57,9 +57,9 @@ public class MoveTests {
   [Fact]
   public void MapEndAndKeyTurnThePlayerAndHeJumpsOnlyFromTheFloor() {
     var r = Run(new[] { ".P......", "========" });
-    // No wall: the last built column (the map's last but one) turns him.
+    // No wall: the map's last column turns him.
     Assert.True(r.Until(() => r.player.facing == Tile.Dir.LEFT, 200));
-    Assert.InRange(r.Pos.x, GameRun.X(6), GameRun.X(6) + 2);
+    Assert.InRange(r.Pos.x, GameRun.X(7), GameRun.X(7) + 2);
     r.Frames(5);
     r.Frames(1, KeyCode.RightArrow);
     Assert.Equal(Tile.Dir.RIGHT, r.player.facing);

@@ -38,7 +38,7 @@ public class StartTests {
       run.gc.map.ChunkCheck();
       built.UnionWith(run.gc.map.allTiles.Select(t => t.GetType().Name));
     }
-    Assert.Equal(Map.width - 1, run.gc.map.rightX);
+    Assert.Equal(Map.width, run.gc.map.rightX);
     Assert.Subset(built, new HashSet<string> { "AnimTile", "Bat", "Bird", "Checkpoint", "Door",
       "EndCannon", "Gem", "Mine", "Pipe", "Portal", "Runner", "Saw", "Shame", "Shooter", "Space",
       "Spike", "Spikes", "Spring", "StopPole", "Switch", "Tile", "Walker" });
