@@ -23,6 +23,6 @@ public class Shame : Tile {
   public override void Kill(bool pool = true){
     Tile.map.shameList.Remove(this);
     GameObject.Destroy(textMesh.gameObject);
-    base.Kill(true);
+    base.Kill(false);
   }
 }
