@@ -70,9 +70,9 @@ public class Tile {
       { Dir.NONE, "none" }
   };
   public static Dictionary<Dir, Vector3> DIR_TO_STEP = new Dictionary<Dir, Vector3>() {
-      { Dir.UP, Vector3.up + new Vector3(0, 0) },
+      { Dir.UP, Vector3.up },
       { Dir.RIGHT, Vector3.right },
-      { Dir.DOWN, Vector3.down + new Vector3(0, 0) },
+      { Dir.DOWN, Vector3.down },
       { Dir.LEFT, Vector3.left }
   };
 
@@ -111,39 +111,39 @@ public class Tile {
   public static Rect SQUARE = new Rect(0, 0, 16, 16);
   public static Color HIDE_COL = new Color(1, 1, 1, 0);
   public static Color SHOW_COL = new Color(1, 1, 1, 1);
-  public static int GROUND_SCALE = (int)40;
+  public static int GROUND_SCALE = 40;
 
   public static Dictionary<string, Vector3> specialCasePosition = new Dictionary<string, Vector3>() {
-    { "MineA", (Vector2)new Vector2(8, -8) },
-    { "MineB", (Vector2)new Vector2(8, -8) },
-    { "PipeA1", (Vector2)new Vector2(8, -8) },
-    { "PipeA2", (Vector2)new Vector2(8, -8) },
-    { "PipeA3", (Vector2)new Vector2(8, -8) },
-    { "PipeA4", (Vector2)new Vector2(8, -8) },
-    { "PipeA5", (Vector2)new Vector2(8, -8) },
-    { "PipeA6", (Vector2)new Vector2(8, -8) },
-    { "PipeA7", (Vector2)new Vector2(8, -8) },
-    { "PipeA8", (Vector2)new Vector2(8, -8) },
-    { "PipeA9", (Vector2)new Vector2(8, -8) },
-    { "PipeA10", (Vector2)new Vector2(8, -8) },
-    { "PipeB1", (Vector2)new Vector2(8, -8) },
-    { "PipeB2", (Vector2)new Vector2(8, -8) },
-    { "PipeB3", (Vector2)new Vector2(8, -8) },
-    { "PipeB4", (Vector2)new Vector2(8, -8) },
-    { "PipeB5", (Vector2)new Vector2(8, -8) },
-    { "PipeB6", (Vector2)new Vector2(8, -8) },
-    { "PipeB7", (Vector2)new Vector2(8, -8) },
-    { "PipeB8", (Vector2)new Vector2(8, -8) },
-    { "PipeB9", (Vector2)new Vector2(8, -8) },
-    { "PipeB10", (Vector2)new Vector2(8, -8) },
-    { "TreeA1", (Vector2)new Vector2(8, -8) },
-    { "TreeA2", (Vector2)new Vector2(8, -8) },
-    { "TreeB1", (Vector2)new Vector2(8, 8) },
-    { "TreeB2", (Vector2)new Vector2(8, 8) },
-    { "Player", (Vector2)new Vector2(0, -8) },
-    { "PlayerGo", (Vector2)new Vector2(0, -8) },
-    { "RunnerA", (Vector2)new Vector2(0, -8) },
-    { "RunnerB", (Vector2)new Vector2(0, 8) },
+    { "MineA", new Vector2(8, -8) },
+    { "MineB", new Vector2(8, -8) },
+    { "PipeA1", new Vector2(8, -8) },
+    { "PipeA2", new Vector2(8, -8) },
+    { "PipeA3", new Vector2(8, -8) },
+    { "PipeA4", new Vector2(8, -8) },
+    { "PipeA5", new Vector2(8, -8) },
+    { "PipeA6", new Vector2(8, -8) },
+    { "PipeA7", new Vector2(8, -8) },
+    { "PipeA8", new Vector2(8, -8) },
+    { "PipeA9", new Vector2(8, -8) },
+    { "PipeA10", new Vector2(8, -8) },
+    { "PipeB1", new Vector2(8, -8) },
+    { "PipeB2", new Vector2(8, -8) },
+    { "PipeB3", new Vector2(8, -8) },
+    { "PipeB4", new Vector2(8, -8) },
+    { "PipeB5", new Vector2(8, -8) },
+    { "PipeB6", new Vector2(8, -8) },
+    { "PipeB7", new Vector2(8, -8) },
+    { "PipeB8", new Vector2(8, -8) },
+    { "PipeB9", new Vector2(8, -8) },
+    { "PipeB10", new Vector2(8, -8) },
+    { "TreeA1", new Vector2(8, -8) },
+    { "TreeA2", new Vector2(8, -8) },
+    { "TreeB1", new Vector2(8, 8) },
+    { "TreeB2", new Vector2(8, 8) },
+    { "Player", new Vector2(0, -8) },
+    { "PlayerGo", new Vector2(0, -8) },
+    { "RunnerA", new Vector2(0, -8) },
+    { "RunnerB", new Vector2(0, 8) },
   };
   public static Dictionary<string, bool> noRotate = new Dictionary<string, bool>() {
     { "SpringA", true },
@@ -257,11 +257,11 @@ public class Tile {
     this.id = Tile.PrefixAndNumber(name, out this.idN);
 
     this.chunkPos = p;
-    Pos chunkPos = new Pos();
+    Pos chunkOrigin = new Pos();
     this.transformSuffix = string.Empty;
     if (chunk != null) {
       this.chunkName = chunk.name;
-      chunkPos = new Pos(chunk.x, chunk.y);
+      chunkOrigin = new Pos(chunk.x, chunk.y);
 
       // Do not rotate items that are designed for a direction:
       if (!Tile.noRotate.ContainsKey(id)) {
@@ -288,7 +288,7 @@ public class Tile {
     }
     // Chunk-local position plus the chunk origin gives the map position; with a null chunk the
     // origin stays at (0, 0).
-    this.pos = this.chunkPos + chunkPos;
+    this.pos = this.chunkPos + chunkOrigin;
     this.prop = Prop.NONE;
 
     // GetSprite may leave gameObject null (the "-" id), and in that case there is nothing to
@@ -314,10 +314,10 @@ public class Tile {
     }
 
     Tile newTile = null;
-    int z;
+    int number;
     Prop prop = Prop.NONE;
-    // The trailing number is removed from the name, so "PipeA3" is matched as "PipeA" with z = 3.
-    string nameKey = Tile.PrefixAndNumber(name, out z);
+    // The trailing number is removed from the name, so "PipeA3" is matched as "PipeA" with number = 3.
+    string nameKey = Tile.PrefixAndNumber(name, out number);
 
     // Never parsed LevelControl code:
     if (layerKey == "levelControl") {
@@ -474,7 +474,7 @@ public class Tile {
       case "Tutorial":
         // Tutorial numbers outside 0..5 register nothing, and every Tutorial entry is a trigger
         // area rather than a tile.
-        switch (z) {
+        switch (number) {
           case 0:
             chunk.areaSwitch[p] = gc.gameUI.Tutorial0;
             chunk.exitAreaSwitch[gc.gameUI.Tutorial0] = gc.gameUI.KillTutorial;
@@ -574,8 +574,7 @@ public class Tile {
     // Sort order follows the tile column, so tiles further right draw above those to the left.
     int sortOrder = this.chunk.x + this.chunkPos.x;
 
-    string key = this.id;
-    switch (key) {
+    switch (this.id) {
       case "":
         sprite = Lib.inst.blank;
         break;
@@ -903,7 +902,7 @@ public class Tile {
     this.collider = Recycler.Get(new Vector3(), new Vector2(16, 16), new Vector2(), null, this.gameObject.transform, Tile.FLOOR_LAYER[this.world]);
     map.colliderTileLookup[this.collider] = this;
 
-    // int.MinValue from GetFloorY marks a column with no floor, and no side line is drawn there.
+    // Map.NO_FLOOR from GetFloorY marks a column with no floor, and no side line is drawn there.
     int floorY = map.GetFloorY(this.pos.x);
     int floorYRight = map.GetFloorY(this.pos.x + 1);
     int floorYLeft = map.GetFloorY(this.pos.x - 1);
@@ -926,18 +925,18 @@ public class Tile {
         renderers.Add(spriteRenderer);
       }
 
-      if (floorYRight != int.MinValue && floorYRight > floorY) {
+      if (floorYRight != Map.NO_FLOOR && floorYRight > floorY) {
         int yDelt = Mathf.Abs(floorY - floorYRight);
         // A vertical line of yDelt tiles is centred halfway down the step at the tile edge.
         // Example: yDelt 2 centres it at y = -16 + 8 = -8 and scales it 2 high.
-        spriteRenderer = Recycler.Get(new Vector3(8, -yDelt * 16f * 0.5f + 8, 0), Lib.inst.floorLineVert, "groundLine", "lineVert", transform);
+        spriteRenderer = Recycler.Get(new Vector3(8, -yDelt * Map.SCALE * 0.5f + 8, 0), Lib.inst.floorLineVert, "groundLine", "lineVert", transform);
         spriteRenderer.transform.localScale = new Vector3(1, yDelt, 1);
         renderers.Add(spriteRenderer);
       }
 
-      if (floorYLeft != int.MinValue && floorYLeft > floorY) {
+      if (floorYLeft != Map.NO_FLOOR && floorYLeft > floorY) {
         int yDelt = Mathf.Abs(floorY - floorYLeft);
-        spriteRenderer = Recycler.Get(new Vector3(-8, -yDelt * 16f * 0.5f + 8, 0), Lib.inst.floorLineVert, "groundLine", "lineVert", transform);
+        spriteRenderer = Recycler.Get(new Vector3(-8, -yDelt * Map.SCALE * 0.5f + 8, 0), Lib.inst.floorLineVert, "groundLine", "lineVert", transform);
         spriteRenderer.transform.localScale = new Vector3(1, yDelt, 1);
         spriteRenderer.transform.localRotation = Lib.flipHoriz.localRotation;
         renderers.Add(spriteRenderer);
@@ -1289,12 +1288,12 @@ public class Tile {
   }
 
   public virtual int TileDist(Vector3 v) {
-    // 0.0625 is 1/16, which turns pixels into tiles; the result is rounded to whole tiles.
-    return Mathf.RoundToInt(Vector3.Distance(v, this.transform.localPosition) * 0.0625f);
+    // Map.INV_SCALE (1/16) turns pixels into tiles; the result is rounded to whole tiles.
+    return Mathf.RoundToInt(Vector3.Distance(v, this.transform.localPosition) * Map.INV_SCALE);
   }
 
   public virtual int TileDistToPlayer() {
-    return Mathf.RoundToInt(Vector3.Distance(this.transform.localPosition, gc.player.transform.localPosition) * 0.0625f);
+    return Mathf.RoundToInt(Vector3.Distance(this.transform.localPosition, gc.player.transform.localPosition) * Map.INV_SCALE);
   }
 
   public virtual int DistTo(Tile t) {
@@ -1313,17 +1312,17 @@ public class Tile {
   public static Vector3 ScreenVec(int x, int y) {
     // Tile (x, y) is centred at ((x + 0.5) * 16, -(y + 0.5) * 16). Example: (0, 0) gives (8, -8)
     // before the pixel fix and physics offset.
-    return new Vector3((x + 0.5f) * 16f, -(y + 0.5f) * 16f)
+    return new Vector3((x + 0.5f) * Map.SCALE, -(y + 0.5f) * Map.SCALE)
             + Tile.PIX_FIX + Map.physOffset;
   }
 
   public static Vector3 ScreenVec(Pos p) {
-    return new Vector3((p.x + 0.5f) * 16f, -(p.y + 0.5f) * 16f)
+    return new Vector3((p.x + 0.5f) * Map.SCALE, -(p.y + 0.5f) * Map.SCALE)
             + Tile.PIX_FIX + Map.physOffset;
   }
 
   public static Vector3 ScreenVec(Pos p, float x, float y) {
-    return new Vector3((p.x + 0.5f + x) * 16f, -(p.y + 0.5f + y) * 16f)
+    return new Vector3((p.x + 0.5f + x) * Map.SCALE, -(p.y + 0.5f + y) * Map.SCALE)
             + Tile.PIX_FIX + Map.physOffset;
   }
 
@@ -1373,7 +1372,7 @@ public class Tile {
     v.x -= Map.physOffset.x;
     v.y -= Map.physOffset.y;
     // The inverse of ScreenVec, flooring so every point inside a 16-pixel cell maps to that cell.
-    return new Pos() { x = Mathf.FloorToInt(v.x * 0.0625f), y = Mathf.FloorToInt(-v.y * 0.0625f) };
+    return new Pos() { x = Mathf.FloorToInt(v.x * Map.INV_SCALE), y = Mathf.FloorToInt(-v.y * Map.INV_SCALE) };
   }
 
   public static void InitRotationConstants() {
