@@ -10,7 +10,7 @@ public class Player : Actor {
 		stats = gameObject.GetComponent<PlayerStats> ();
 		stats.player = this;
 		// initial values
-		bumpEffectorDist = (stats.bodyBox.size.x + 16f)/2f;
+		bumpEffectorDist = (stats.bodyBox.size.x + Map.SCALE)/2f;
 		
 		// character starts inputless;
 		if (dir == Dir.NONE) {
@@ -41,12 +41,12 @@ public class Player : Actor {
 		float wheelOffset = -stats.rightWheel.radius;
 
 		footLeft = new Dictionary<World, Vector2>() { 
-			{ World.A, ((Collider2D)stats.leftWheel).offset + new Vector2(0,wheelOffset) }
+			{ World.A, stats.leftWheel.offset + new Vector2(0,wheelOffset) }
 		};
 		footLeft[World.B] = new Vector2(footLeft[World.A].x,-footLeft[World.A].y);
 
 		footRight = new Dictionary<World, Vector2>(){
-			{ World.A, ((Collider2D)stats.rightWheel).offset + new Vector2(0,wheelOffset) }
+			{ World.A, stats.rightWheel.offset + new Vector2(0,wheelOffset) }
 		};
 		footRight[World.B] = new Vector2(footRight[World.A].x,-footRight[World.A].y);
 
@@ -78,24 +78,24 @@ public class Player : Actor {
 		};
 
 		topLeft = new Dictionary<World, Vector2> () {
-			{ World.A, new Vector2((((Collider2D)stats.bodyBox).offset.x - stats.bodyBox.size.x*0.5f),((Collider2D)stats.bodyBox).offset.y+stats.bodyBox.size.y*0.5f) }
+			{ World.A, new Vector2((stats.bodyBox.offset.x - stats.bodyBox.size.x*0.5f),stats.bodyBox.offset.y+stats.bodyBox.size.y*0.5f) }
 		};
 		// World B's box spans from the origin down to minus the body top, mirroring world A.
 		topLeft [World.B] = new Vector2 (topLeft [World.A].x, 0);
 
 		bottomRight = new Dictionary<World, Vector2> () {
-			{ World.A, new Vector2((((Collider2D)stats.bodyBox).offset.x + stats.bodyBox.size.x*0.5f),0) }
+			{ World.A, new Vector2((stats.bodyBox.offset.x + stats.bodyBox.size.x*0.5f),0) }
 		};
-		bottomRight [World.B] = new Vector2 (bottomRight [World.A].x, -(((Collider2D)stats.bodyBox).offset.y+stats.bodyBox.size.y*0.5f));
+		bottomRight [World.B] = new Vector2 (bottomRight [World.A].x, -(stats.bodyBox.offset.y+stats.bodyBox.size.y*0.5f));
 
 		head = new Dictionary<World, Vector2> {
-			{ World.A, new Vector2(((Collider2D)stats.bodyBox).offset.x,stats.bodyBox.size.y+1f) },
-			{ World.B, new Vector2(((Collider2D)stats.bodyBox).offset.x,-(stats.bodyBox.size.y+1f)) }
+			{ World.A, new Vector2(stats.bodyBox.offset.x,stats.bodyBox.size.y+1f) },
+			{ World.B, new Vector2(stats.bodyBox.offset.x,-(stats.bodyBox.size.y+1f)) }
 		};
 
 		feet = new Dictionary<World, Vector2> {
-			{ World.A, new Vector2(((Collider2D)stats.bodyBox).offset.x,-1f) },
-			{ World.B, new Vector2(((Collider2D)stats.bodyBox).offset.x,1f) }
+			{ World.A, new Vector2(stats.bodyBox.offset.x,-1f) },
+			{ World.B, new Vector2(stats.bodyBox.offset.x,1f) }
 		};
 
 		startMove = endMove = transform.localPosition;
@@ -227,7 +227,7 @@ public class Player : Actor {
 	}
 
 	public override void Main(){
-		var castVec = new Vector2 ();
+		var vel = new Vector2 ();
 		var newPos = new Vector3 ();
 		Tile hit = null;
 		Collider2D[] hits = null;
@@ -304,17 +304,17 @@ public class Player : Actor {
 							stats.speed = stats.baseSpeed;
 						}
 					}
-					castVec = body.velocity;
+					vel = body.velocity;
 					if((facing & Dir.RIGHT) != 0) {
-						castVec.x = stats.speed;
+						vel.x = stats.speed;
 					}else {
-						castVec.x = -stats.speed;
+						vel.x = -stats.speed;
 					}
-					body.velocity = castVec;
+					body.velocity = vel;
 				}else {
-					castVec = body.velocity;
-					castVec.x = 0;
-					body.velocity = castVec;
+					vel = body.velocity;
+					vel.x = 0;
+					body.velocity = vel;
 				}
 				break;
 			}
@@ -388,12 +388,12 @@ public class Player : Actor {
 					SetWorld(swapTo);
 					SetPhysActive(true);
 					state = State.IDLE;
-					castVec = body.velocity;
-					castVec.y += stats.swapBoostY * WORLD_SCALE[world];
+					vel = body.velocity;
+					vel.y += stats.swapBoostY * WORLD_SCALE[world];
 					// momentum caused chars to be flung and
 					// wrong way
-					castVec.x = stats.speed = 0;
-					body.velocity = castVec;
+					vel.x = stats.speed = 0;
+					body.velocity = vel;
 				}
 				break;
 			}
@@ -524,7 +524,7 @@ public class Player : Actor {
 			});
 			// Effectors re-enabled this frame are dropped from the list, so the list only holds
 			// still-disabled effectors.
-			platformEffectorsAreAPain.RemoveAll(t=>t.collider.enabled == true);
+			platformEffectorsAreAPain.RemoveAll(t=>t.collider.enabled);
 		}
 	}
 
@@ -568,7 +568,7 @@ public class Player : Actor {
 	}
 
 	public void DetectFloor() {
-		var currentOnfloor = stats.onFloor;
+		var wasOnFloor = stats.onFloor;
 		floorTile = null;
 		Collider2D castLedge = null;
 		// Rising away from this world's floor skips detection, so a jump does not count as landing
@@ -626,7 +626,7 @@ public class Player : Actor {
 			stats.canSwap = true;
 			// The landing animation and puff fire only on the first grounded frame after being
 			// airborne.
-			if(currentOnfloor <= 0 && state == State.IDLE) {
+			if(wasOnFloor <= 0 && state == State.IDLE) {
 				if(!stats.turnStop &&
 					(!(stopLock != Dir.NONE && stopLock == dir)) ) {
 					anim.SetScene("land" + world + DIR_TO_STRING[facing],false,String.Empty);
@@ -704,8 +704,8 @@ public class Player : Actor {
 		Collider2D[] crushBottom = Physics2D.OverlapCircleAll((Vector2)transform.position + feet[world],CRUSH_DETECT_RADIUS, BUMP_MASK[world]);
 		
 		
-		Collider2D[] hipLeft = Physics2D.OverlapCircleAll((Vector2)transform.position + this.hipLeft[world],CRUSH_DETECT_RADIUS, BUMP_MASK[world]);
-		Collider2D[] hipRight = Physics2D.OverlapCircleAll((Vector2)transform.position + this.hipRight[world],CRUSH_DETECT_RADIUS, BUMP_MASK[world]);
+		Collider2D[] crushHipLeft = Physics2D.OverlapCircleAll((Vector2)transform.position + hipLeft[world],CRUSH_DETECT_RADIUS, BUMP_MASK[world]);
+		Collider2D[] crushHipRight = Physics2D.OverlapCircleAll((Vector2)transform.position + hipRight[world],CRUSH_DETECT_RADIUS, BUMP_MASK[world]);
 		
 		// BESERK mode or not detection
 		Collider2D colTop= null,colBot = null,colHipLeft = null,colHipRight = null;
@@ -724,18 +724,18 @@ public class Player : Actor {
 			colBot = crushBottom[i];
 			break;
 		}
-		for(var i = 0;i < hipLeft.Length;i++) {
-			if(hipLeft[i].isTrigger) {
+		for(var i = 0;i < crushHipLeft.Length;i++) {
+			if(crushHipLeft[i].isTrigger) {
 				continue;
 			}
-			colHipLeft = hipLeft[i];
+			colHipLeft = crushHipLeft[i];
 			break;
 		}
-		for(var i = 0;i < hipRight.Length;i++) {
-			if(hipRight[i].isTrigger) {
+		for(var i = 0;i < crushHipRight.Length;i++) {
+			if(crushHipRight[i].isTrigger) {
 				continue;
 			}
-			colHipRight = hipRight[i];
+			colHipRight = crushHipRight[i];
 			break;
 		}
 		
@@ -791,9 +791,9 @@ public class Player : Actor {
 	public void StopAndWait() {
 		anim.SetScene("checkpoint" + world + DIR_TO_STRING[facing],false,String.Empty);
 		stats.speed = 0;
-		var castVec = body.velocity;
-		castVec.x = 0;
-		body.velocity = castVec;
+		var vel = body.velocity;
+		vel.x = 0;
+		body.velocity = vel;
 		stats.turnStop = true;
 		stopArrowsAnim.SetScene("idle",false,String.Empty);
 	}
@@ -855,8 +855,8 @@ public class Player : Actor {
 			castFootRight.collider != null ? castFootRight.distance : float.MaxValue);
 		
 		// cast down to the other world now
-		var foo = downDist + 0.001f; 
-		var testPos = transform.position + new Vector3(0,foo * -WORLD_SCALE[world]);
+		var probeDepth = downDist + 0.001f; 
+		var testPos = transform.position + new Vector3(0,probeDepth * -WORLD_SCALE[world]);
 
 		castFootLeft = Physics2D.Raycast(
 			(Vector2)testPos + new Vector2(footLeft[world].x,0),
@@ -871,8 +871,8 @@ public class Player : Actor {
 			FLOOR_MASK[swapTo]);
 		// Distances are measured from the original feet, so a hit 20 below the test point with a
 		// drop of 16 counts as about 36.
-		var swappedFloorDist = Mathf.Min(castFootLeft.collider != null ? castFootLeft.distance + foo : float.MaxValue,
-			castFootRight.collider != null ? castFootRight.distance + foo : float.MaxValue);
+		var swappedFloorDist = Mathf.Min(castFootLeft.collider != null ? castFootLeft.distance + probeDepth : float.MaxValue,
+			castFootRight.collider != null ? castFootRight.distance + probeDepth : float.MaxValue);
 
 		// again maths here for quantatizing gfx overlaps based on expected cross point
 		if((solidDist < upDistBound) || (swappedFloorDist < upDistBound)) {
@@ -1014,13 +1014,13 @@ public class Player : Actor {
 			Debug.Break();
 			return;
 		}
-		var fram = (int)anim.frame;
+		var frame = (int)anim.frame;
 		if(r == null) {
 			anim.SetScene(newAnim,false,String.Empty);
-			anim.SetFrame(fram);
+			anim.SetFrame(frame);
 		}else {
-			r.sprite = Lib.inst.playerScenes[newAnim].GetFrame(fram);
-			Lib.inst.playerScenes[newAnim].GetTrans(fram,r.transform);
+			r.sprite = Lib.inst.playerScenes[newAnim].GetFrame(frame);
+			Lib.inst.playerScenes[newAnim].GetTrans(frame,r.transform);
 		}
 	}
 
@@ -1061,7 +1061,7 @@ public class Player : Actor {
 		SetWorld(swapTo);
 		SetPhysActive(true);
 		
-		anim.SetScene("walk" + world + Player.DIR_TO_STRING[facing],false,String.Empty);
+		anim.SetScene("walk" + world + DIR_TO_STRING[facing],false,String.Empty);
 		stats.onFloor = 0;
 		stats.canSwap = true;
 		SoundManager.QueueSound("pipe-out",1,String.Empty);
@@ -1075,11 +1075,11 @@ public class Player : Actor {
 	public void StepPipe() {
 		// Probes 24 units ahead along the travel direction for the next pipe segment.
 		var castPos = nextPipe.transform.position + DirOffset (pipeDir, 24f);
-		var hit = Physics2D.OverlapCircleAll((Vector2)castPos,BUMP_DETECT_RADIUS,(int)Lib.inst.tileCMask);
+		var hits = Physics2D.OverlapCircleAll((Vector2)castPos,BUMP_DETECT_RADIUS,Lib.inst.tileCMask);
 		lastPipe = nextPipe;
 		var i = 0;
-		for(;i < hit.Length;i++) {
-			var col = hit[i];
+		for(;i < hits.Length;i++) {
+			var col = hits[i];
 			if(col != null) {
 				if(!map.colliderTileLookup.ContainsKey(col)) {
 					continue;
@@ -1112,7 +1112,7 @@ public class Player : Actor {
 		}
 
 		// No pipe was found ahead, so StepPipe ends the chain and Main moves the player out.
-		if(i == hit.Length) {
+		if(i == hits.Length) {
 			nextPipe = null;
 			anim.SetScene("pipe" + lastPipe.world + DIR_TO_STRING[facing ],false,String.Empty);
 		}
