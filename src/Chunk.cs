@@ -20,7 +20,7 @@ public class Chunk {
   public int width;
   public int height;
   public int gemsTotal = 0, gemsCollected = 0;
-  public int checkpointCost = 10;
+  public int checkpointCost = Map.CHECKPOINT_COST;
   public string name;
   public Pos checkpoint;
   public Dictionary<string, Dictionary<Pos, string>> layers;
@@ -63,7 +63,7 @@ public class Chunk {
       // BFS
       var queue = new Queue<Pos>();
       queue.Enqueue(seed);
-      int s = 0;
+      int dequeues = 0;
       while (queue.Count > 0) {
         var p = queue.Dequeue();
         for (int i = 0; i < Tile.DIRS.Length; i++) {
@@ -80,7 +80,7 @@ public class Chunk {
         }
         // Caps the fill at about 300 dequeues; larger groups are cut short and the editor is
         // paused.
-        if (s++ > 300) {
+        if (dequeues++ > 300) {
           Debug.Log("SpaceGroup broke while loop, " + queue.Count + " still in queue");
           Debug.Break();
           break;
@@ -213,14 +213,14 @@ public class Chunk {
   public void AddTertiary(List<Pos> root, Pos rootPos) {
     // For each node that the source connects to...
     for (int i = 0; i < root.Count; i++) {
-      var tuple = conn[root[i]];
-      for (int k = 0; k < tuple.Count; k++) {
-        var edge = tuple[k];
-        if (!root.Contains(edge) && edge != rootPos) {
-          root.Add(edge);
+      var links = conn[root[i]];
+      for (int k = 0; k < links.Count; k++) {
+        var linked = links[k];
+        if (!root.Contains(linked) && linked != rootPos) {
+          root.Add(linked);
 
-          if (!conn[edge].Contains(rootPos)) {
-            conn[edge].Add(rootPos);
+          if (!conn[linked].Contains(rootPos)) {
+            conn[linked].Add(rootPos);
           }
         }
       }
@@ -364,10 +364,9 @@ public class Chunk {
   /// </summary>
   public void CreateMirror() {
     var floor = layers["floor"];
-    var back = layers["mirror"];
+    var mirror = layers["mirror"];
     string tileKey = string.Empty;
     var lineDir = Tile.Dir.NONE;
-    var mp = new Pos();
 
     // Create mirrored floor lines
     var keys = floor.Keys.ToList();
@@ -406,12 +405,12 @@ public class Chunk {
     // Do mirror visual algorithm
     tileKey = floor[leftMost];
     var pos = leftMost;
-    bool ha = false;
+    bool inSpikeRun = false;
     var dir = Tile.Dir.RIGHT;
     lineDir = Tile.Dir.UP;
-    int a = 0;
-    while (tileKey != null && a++ < 1000) {
-      PaintMirror(pos, lineDir, floor, back);
+    int steps = 0;
+    while (tileKey != null && steps++ < 1000) {
+      PaintMirror(pos, lineDir, floor, mirror);
       switch (dir) {
       case Tile.Dir.RIGHT:
         if (floor.ContainsKey(pos.Dir(Tile.Dir.UP))) {
@@ -419,27 +418,27 @@ public class Chunk {
           lineDir = Tile.Dir.LEFT;
           pos.Step(dir);
           tileKey = floor[pos];
-          ha = false;
+          inSpikeRun = false;
         } else if (floor.ContainsKey(pos.Dir(Tile.Dir.DOWN))) {
           lineDir = Tile.Dir.UP | Tile.Dir.RIGHT;
-          PaintMirror(pos, lineDir, floor, back);
+          PaintMirror(pos, lineDir, floor, mirror);
           dir = Tile.Dir.DOWN;
           lineDir = Tile.Dir.NONE;
           pos.Step(dir);
           tileKey = floor[pos];
-          ha = false;
+          inSpikeRun = false;
         } else if (floor.ContainsKey(pos.Dir(dir))) {
           // On a flat run, the first Spikes becomes SpikesLeft and the last one, before a
           // non-Spikes tile, becomes SpikesRight.
-          if (!ha) {
+          if (!inSpikeRun) {
             if (tileKey == "Spikes") {
               floor[pos] = "SpikesLeft";
               // A single spike has no right end.
-              ha = floor[pos.Dir(dir)] == "Spikes";
+              inSpikeRun = floor[pos.Dir(dir)] == "Spikes";
             }
           } else if (floor[pos.Dir(dir)] != "Spikes") {
             floor[pos] = "SpikesRight";
-            ha = false;
+            inSpikeRun = false;
           }
           pos.Step(dir);
           tileKey = floor[pos];
@@ -454,14 +453,14 @@ public class Chunk {
           tileKey = floor[pos];
         } else if (floor.ContainsKey(pos.Dir(Tile.Dir.RIGHT))) {
           lineDir = Tile.Dir.UP | Tile.Dir.LEFT;
-          PaintMirror(pos, lineDir, floor, back);
+          PaintMirror(pos, lineDir, floor, mirror);
           dir = Tile.Dir.RIGHT;
           lineDir = Tile.Dir.UP;
           pos.Step(dir);
           tileKey = floor[pos];
         } else {
           lineDir = Tile.Dir.UP | Tile.Dir.RIGHT | Tile.Dir.LEFT;
-          PaintMirror(pos, lineDir, floor, back);
+          PaintMirror(pos, lineDir, floor, mirror);
           dir = Tile.Dir.DOWN;
           lineDir = Tile.Dir.RIGHT;
           pos.Step(dir);
@@ -471,7 +470,7 @@ public class Chunk {
 
       case Tile.Dir.DOWN:
         if (floor.ContainsKey(pos.Dir(dir))) {
-          PaintMirror(pos, Tile.Dir.RIGHT, floor, back);
+          PaintMirror(pos, Tile.Dir.RIGHT, floor, mirror);
           pos.Step(dir);
           tileKey = floor[pos];
         } else if (floor.ContainsKey(pos.Dir(Tile.Dir.RIGHT))) {

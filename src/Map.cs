@@ -16,7 +16,7 @@ public class Map {
   /// <summary>
   /// 50 tiles of 16 units each, so 800 world units.
   /// </summary>
-  public const float PROTECT_PHYS_DIST = 50 * SCALE;
+  public const float PROTECT_PHYS_DIST = PROTECT_PHYS_TILES * SCALE;
   public const int NO_FLOOR = int.MinValue;
   public const int LOOK_TILES = 32;
   public const int CHECKPOINT_COST = 10;
@@ -169,8 +169,8 @@ public class Map {
 
     totalGems = 0;
 
-    int c = 0;
-    int p = 0;
+    int cost = 0;
+    int prevCost = 0;
 
     if (GameController.inst != null &&  GameController.inst.chunkListTest) {
       string path = Application.dataPath + "/../levels/";
@@ -212,23 +212,23 @@ public class Map {
           // listed chunk's checkpoint cost, not this one's.
           if (line.IndexOf("+") > -1) {
             string numStr = line.Substring(line.IndexOf("+")+1);
-            c = int.Parse(numStr);
+            cost = int.Parse(numStr);
             line = line.Substring(0, line.IndexOf("+"));
           } else {
-            c = 0;
+            cost = 0;
           }
           if (chunks.ContainsKey(line)) {
-            Chunk chu = chunks[line];
-            chu.index = chunkList.Count;
-            chu.checkpointCost += p;
-            totalGems += chu.gemsTotal;
-            chunkList.Add(chu);
+            Chunk ch = chunks[line];
+            ch.index = chunkList.Count;
+            ch.checkpointCost += prevCost;
+            totalGems += ch.gemsTotal;
+            chunkList.Add(ch);
           } else {
             Debug.Log("COULD NOT LOAD: " + line);
           }
-          // p carries the previous line's cost forward; a line without "+" passes 0 to the next
+          // prevCost carries the previous line's cost forward; a line without "+" passes 0 to the next
           // chunk.
-          p = c;
+          prevCost = cost;
         }
       }
       Checkpoint.UnlockAt(0);
@@ -277,45 +277,43 @@ public class Map {
       }
 
       // Inner local chunkList shadows the static list, hence Map.chunkList below.
-      if ((GameController.inst == null || !GameController.inst.debugging)) {
-        TextAsset chunkList = Resources.Load<TextAsset>("Levels/chunk-list");
-        string[] lines = chunkList.text.Split('\n');
+      if (GameController.inst == null || !GameController.inst.debugging) {
+        TextAsset chunkListText = Resources.Load<TextAsset>("Levels/chunk-list");
+        string[] lines = chunkListText.text.Split('\n');
         for (int l = 0; l < lines.Length; l++) {
           string line = lines[l].Trim();
           if (line.IndexOf("+") > -1) {
             string numStr = line.Substring(line.IndexOf("+")+1);
-            c = int.Parse(numStr);
+            cost = int.Parse(numStr);
             line = line.Substring(0, line.IndexOf("+"));
           } else {
-            c = 0;
+            cost = 0;
           }
           if (chunks.ContainsKey(line)) {
             Chunk ch = chunks[line];
             ch.index = Map.chunkList.Count;
-            ch.checkpointCost += p;
+            ch.checkpointCost += prevCost;
             totalGems += ch.gemsTotal;
             Map.chunkList.Add(ch);
           } else {
             Debug.Log( "COULD NOT LOAD: " + line );
           }
-          p = c;
+          prevCost = cost;
         }
         Checkpoint.UnlockAt(0);
       }
     }
     
-    int tempWidth = 0;
     int tempHeight = 0;
     width = 0;
     // Chunks are laid end to end on x; each one's y is shifted so its left edge meets the previous
     // right edge. If chunk A rises from y 2 to 5, chunk B with leftMost.y 1 gets y = 3 - 1 = 2.
     for (int n = 0; n < chunkList.Count; n++) {
       Chunk ch = chunkList[n];
-      ch.x = tempWidth;
+      ch.x = width;
       ch.y = tempHeight - ch.leftMost.y;
       tempHeight += ch.rightMost.y - ch.leftMost.y;
       ch.index = n;
-      tempWidth += ch.width;
       width += ch.width;
     }
   }
@@ -370,8 +368,8 @@ public class Map {
   public int[] GetFloorY(int x, int length) {
     int[] outputY = new int[length];
 
-    int y = 0;
-    while (y < length) {
+    int i = 0;
+    while (i < length) {
       for (int c = 0; c < chunkList.Count; c++) {
         int ind = chunkLook + c;
         if (ind < 0) {
@@ -381,9 +379,9 @@ public class Map {
           ind -= chunkList.Count;
         }
         Chunk ch = chunkList[ind];
-        while (y < length && x >= ch.x && x < ch.x + ch.width) {
-          outputY[y] = ch.y + ch.floorXtoY[x - ch.x];
-          y++;x++;
+        while (i < length && x >= ch.x && x < ch.x + ch.width) {
+          outputY[i] = ch.y + ch.floorXtoY[x - ch.x];
+          i++;x++;
         }
       }
       break;
@@ -407,19 +405,19 @@ public class Map {
     Vector3 camActual = gc.camControl.cam.transform.position - physOffset;
 
     // Camera column plus or minus 32 tiles gives the window of strips that should exist.
-    int ca = Mathf.CeilToInt(camActual.x * INV_SCALE);
-    int cameraRight = ca + LOOK_TILES;
-    int cameraLeft = ca - LOOK_TILES;
+    int camColumn = Mathf.CeilToInt(camActual.x * INV_SCALE);
+    int cameraRight = camColumn + LOOK_TILES;
+    int cameraLeft = camColumn - LOOK_TILES;
 
     // A window that no longer overlaps the built strips (a revive or a pan far away) collects them
     // and starts again at the camera column, as the constructor seeds it.
     if (cameraRight <= leftX || cameraLeft >= rightX) {
-      foreach (List<Tile> p in strips) {
-        p.ForEach(t => { if (t.active) t.GarbageCollect(); });
+      foreach (List<Tile> strip in strips) {
+        strip.ForEach(t => { if (t.active) t.GarbageCollect(); });
       }
       strips.Clear();
-      rightX = ca;
-      leftX = ca - 1;
+      rightX = camColumn;
+      leftX = camColumn - 1;
     }
 
     // Add more pieces if necessary
@@ -432,8 +430,8 @@ public class Map {
       List<Tile> stripTiles = new List<Tile>();
 
       // Track floor
-      Chunk l = GetChunkAt(rightX, 1);
-      l.GetStrip(stripTiles, rightX - l.x);
+      Chunk ch = GetChunkAt(rightX, 1);
+      ch.GetStrip(stripTiles, rightX - ch.x);
 
       strips.AddLast(stripTiles);
 
@@ -444,9 +442,9 @@ public class Map {
     // Remove strips past the window from the right end; strips list order matches columns leftX+1
     // to rightX-1.
     while (cameraRight < rightX && stripsMade++ < 100) {
-      List<Tile> p = strips.Last.Value;
+      List<Tile> strip = strips.Last.Value;
       strips.RemoveLast();
-      p.ForEach(t => {
+      strip.ForEach(t => {
         if (t.active) {
           t.GarbageCollect();
         }
@@ -461,8 +459,8 @@ public class Map {
       List<Tile> stripTiles = new List<Tile>();
 
       // Track floor
-      Chunk l = GetChunkAt(leftX, -1);
-      l.GetStrip(stripTiles, leftX - l.x);
+      Chunk ch = GetChunkAt(leftX, -1);
+      ch.GetStrip(stripTiles, leftX - ch.x);
 
       strips.AddFirst(stripTiles);
       leftX--;
@@ -470,9 +468,9 @@ public class Map {
 
     stripsMade = 0;
     while (cameraLeft > leftX && stripsMade++ < 100) {
-      List<Tile> p = strips.First.Value;
+      List<Tile> strip = strips.First.Value;
       strips.RemoveFirst();
-      p.ForEach(t => {
+      strip.ForEach(t => {
         if (t.active) {
           t.GarbageCollect();
         }
@@ -650,8 +648,7 @@ public class Map {
   }
 
   public Tile.Dir CollisionSide(Collision2D c) {
-    Tile.Dir dir = Tile.Dir.NONE;
-    return dir;
+    return Tile.Dir.NONE;
   }
 
 
