@@ -138,7 +138,7 @@ public class Anim
 				if (destroyOnFinish) {
 					// The renderer goes back to the recycler and this anim stops responding to
 					// SetScene.
-					GAF.Collections.Recycler.Put (renderer, null, true);
+					Recycler.Put (renderer, null, true);
 					active = false;
 				} else if (destroyAnimOnFinish) {
 					active = false;

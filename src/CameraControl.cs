@@ -72,8 +72,8 @@ public class CameraControl {
 		HALF_WIDTH = WIDTH * 0.5f;
 		HALF_HEIGHT = HEIGHT * 0.5f;
 		SIZE = new Vector2(WIDTH, HEIGHT);
-		// Tiles are 16 units, so 0.0625 turns units into tiles: 240 high is 15 tiles.
-		Vector2 tiles = SIZE * 0.0625f;
+		// Tiles are 16 units, so Map.INV_SCALE turns units into tiles: 240 high is 15 tiles.
+		Vector2 tiles = SIZE * Map.INV_SCALE;
 		Debug.Log ("set camera size: " + SIZE + " tiles:" + tiles);
 	}
 
@@ -81,8 +81,7 @@ public class CameraControl {
 	// do equivalent on orthographic size of the camera
 	public static void SetCameraOrthographic() {
 		// Half the root height, 120, so exactly 240 units show vertically whatever the resolution.
-		float orthSize = ROOT_SIZE.y/2f;
-		Camera.main.orthographicSize = orthSize;
+		Camera.main.orthographicSize = ROOT_SIZE.y/2f;
 	}
 
 	public void setTarget(Vector3 v, Vector2 interpolation) {
@@ -97,11 +96,11 @@ public class CameraControl {
 		x -= Map.physOffset.x;
 		// A level at least one view wide keeps the view's edges inside it; a narrower level is
 		// centred instead, whatever x was asked for.
-		if(((Map.width-1)*16f) >= WIDTH) {
+		if(((Map.width-1)*Map.SCALE) >= WIDTH) {
 			x = Mathf.Max(x, WIDTH/2f);
-			x = Mathf.Min(x, ((Map.width-1)*16f)-(WIDTH/2f));
+			x = Mathf.Min(x, ((Map.width-1)*Map.SCALE)-(WIDTH/2f));
 		} else {
-			x = ((Map.width-1)*16f)/2f;
+			x = ((Map.width-1)*Map.SCALE)/2f;
 		}
 		x += Map.physOffset.x;
 		return x;

@@ -31,12 +31,11 @@ public class Runner : Actor {
     body.gravityScale = 0;
     width = ((BoxCollider2D)collider).size.x;
     height = ((BoxCollider2D)collider).size.y;
-    Tile.map.colliderTileLookup[collider] = this;
     Tile.map.AddCollisionEnter(collider, Hit);
     chunk.disableMap[chunkPos] = true;
 
     // Half the body width plus 8, the distance used for bump effects.
-    bumpEffectorDist = (((BoxCollider2D)collider).size.x + 16f) / 2f;
+    bumpEffectorDist = (((BoxCollider2D)collider).size.x + Map.SCALE) / 2f;
 
     anim = Tile.map.AddAnim(renderer, Lib.inst.runnerScenes, "idle" + world + Tile.DIR_TO_STRING[facing]);
 
@@ -46,7 +45,7 @@ public class Runner : Actor {
       case Tile.World.A:
         topLeft = new Vector2(-width * 0.25f, height);
         bottomRight = new Vector2(width * 0.25f, 0f);
-        rayOffset = new Vector2(bc.offset.x, bc.offset.y);
+        rayOffset = bc.offset;
         // test grid cell for bump calc
         testLeft = new Vector2(-width * 0.5f - 2, 5f);
         testRight = new Vector2(width * 0.5f, 5f);
@@ -55,7 +54,7 @@ public class Runner : Actor {
       case Tile.World.B:
         topLeft = new Vector2(-width * 0.25f, 0f);
         bottomRight = new Vector2(width * 0.25f, -height);
-        rayOffset = new Vector2(bc.offset.x, bc.offset.y);
+        rayOffset = bc.offset;
         // test grid cell for bump calc
         testLeft = new Vector2(-width * 0.5f - 2, -height + 5f);
         testRight = new Vector2(width * 0.5f, -height + 5f);
@@ -76,15 +75,15 @@ public class Runner : Actor {
         DetectBump();
         // kill by tile
         Collider2D[] tileList = Physics2D.OverlapAreaAll((Vector2)transform.position + topLeft, (Vector2)transform.position + bottomRight, Lib.inst.detectorMask);
-        Collider2D def = null;
+        Collider2D tileHit = null;
         for (int i = 0; i < tileList.Length; i++){
           if (Tile.map.colliderTileLookup.ContainsKey(tileList[i])){
-            def = tileList[i];
+            tileHit = tileList[i];
             break;
           }
         }
-        if (def != null){
-          if ((Tile.map.colliderTileLookup[def].prop & Tile.Prop.KILL_RUNNER) != 0){
+        if (tileHit != null){
+          if ((Tile.map.colliderTileLookup[tileHit].prop & Tile.Prop.KILL_RUNNER) != 0){
             Death();
           }
         } else {
