@@ -163,17 +163,17 @@ public class Door : Actor {
   /// Expects a five-character door prefix followed by "Open" or "Closed" and a width suffix;
   /// returns the key with the state swapped.
   /// </summary>
-  public static string ToggleDoor(string state) {
-    var worldKey = state.Substring(5);
-    var doorKey = state.Substring(0, 5);
+  public static string ToggleDoor(string key) {
+    var stateAndWidth = key.Substring(5);
+    var doorKey = key.Substring(0, 5);
     var stateKey = string.Empty;
     var widthKey = string.Empty;
-    if (worldKey.Contains("Open")) {
+    if (stateAndWidth.Contains("Open")) {
       stateKey = "Closed";
-      widthKey = worldKey.Substring(4);
+      widthKey = stateAndWidth.Substring(4);
     } else {
       stateKey = "Open";
-      widthKey = worldKey.Substring(6);
+      widthKey = stateAndWidth.Substring(6);
     }
     return doorKey + stateKey + widthKey;
   }

@@ -10,7 +10,7 @@ public class EndCannon : Tile {
 
   public CircleCollider2D sensor;
 
-  public GameObject animFab;
+  public GameObject cannonAnim;
 
   public bool triggered = false;
 
@@ -33,13 +33,13 @@ public class EndCannon : Tile {
 
       gameObject.SetActive(false);
 
-      animFab = Object.Instantiate(Lib.inst.endCannonAnimFab);
-      animFab.transform.SetParent(gc.anchor);
-      animFab.transform.localPosition = this.transform.localPosition;
+      cannonAnim = Object.Instantiate(Lib.inst.endCannonAnimFab);
+      cannonAnim.transform.SetParent(gc.anchor);
+      cannonAnim.transform.localPosition = this.transform.localPosition;
 
       gc.gameUI.HideUI();
 
-      GAFHandler gafHandler = animFab.GetComponentInChildren<GAFHandler>();
+      GAFHandler gafHandler = cannonAnim.GetComponentInChildren<GAFHandler>();
       // A fresh event replaces any listeners carried over from the prefab, so only EndGame fires
       // at the end of the movie.
       gafHandler.endOfMovieAction = new UnityEvent();

@@ -10,9 +10,9 @@ public class Mine : Tile {
   public Mine(string id, Pos p, Chunk chunk) : base(id, p, "entity", chunk) {
     SetWorldById();
 
-    CircleCollider2D colide = Recycler.Get(new Vector3(0,0,0), 1, new Vector2(0,0), null, gameObject.transform, detectorIndex);
-    collider = colide;
-    colide.isTrigger = true;
+    CircleCollider2D detector = Recycler.Get(new Vector3(0,0,0), 1, new Vector2(0,0), null, gameObject.transform, detectorIndex);
+    collider = detector;
+    detector.isTrigger = true;
     map.AddColliderEnter(collider, Hit);
 
     string scene = "idle";
@@ -21,12 +21,12 @@ public class Mine : Tile {
     case "MineSmall":
       // Small mines use radius 6 and the "small" scene; every other id uses radius 12 and the
       // world's idle scene.
-      colide.radius = 6f;
+      detector.radius = 6f;
       scene = "small";
       break;
     default:
       scene = "idle" + world;
-      colide.radius = 12f;
+      detector.radius = 12f;
       break;
     }
     anim = map.AddAnim(renderer, Lib.inst.mineScenes, scene, false, 0, true);

@@ -104,11 +104,11 @@ public class Portal : Actor {
         if (targetWorld != world){
           playerDiff.y *= -1;
         }
-        // portal exit facing right
-        bool right = activeSide == Tile.Dir.LEFT && Tile.gc.player.transform.localPosition.x > transform.localPosition.x;
-        // portal exit facing left
-        right = right || activeSide == Tile.Dir.RIGHT && Tile.gc.player.transform.localPosition.x < transform.localPosition.x;
-        if (right){
+        // The player has crossed the centre from the left side...
+        bool crossed = activeSide == Tile.Dir.LEFT && Tile.gc.player.transform.localPosition.x > transform.localPosition.x;
+        // ...or from the right side.
+        crossed = crossed || activeSide == Tile.Dir.RIGHT && Tile.gc.player.transform.localPosition.x < transform.localPosition.x;
+        if (crossed){
           anim.SetScene("hit" + world, false);
           var teleportPos = Tile.ScreenVec(targetPos + chunk.GetPos()) + (targetWorld == world ? bottom : top) + playerDiff;
           Tile.gc.player.Teleport(teleportPos, targetWorld);
@@ -150,17 +150,17 @@ public class Portal : Actor {
     var me = transform.localPosition;
     var player = Tile.gc.player.transform.localPosition;
     if (Mathf.Abs(player.x - me.x) <= Tile.gc.player.stats.bodyBox.size.x * 0.5f){
-      var playerBottom = Tile.gc.player.stats.bodyBox.size.y;
+      var playerHeight = Tile.gc.player.stats.bodyBox.size.y;
       var portalTop = transform.localPosition.y + top.y;
       var portalBottom = transform.localPosition.y + bottom.y;
       switch(world){
         case Tile.World.A:
-          if (portalTop >= player.y + playerBottom && portalBottom <= player.y){
+          if (portalTop >= player.y + playerHeight && portalBottom <= player.y){
             return true;
           }
           break;
         case Tile.World.B:
-          if (portalBottom >= player.y && portalTop <= player.y - playerBottom){
+          if (portalBottom >= player.y && portalTop <= player.y - playerHeight){
             return true;
           }
           break;
