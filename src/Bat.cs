@@ -17,7 +17,7 @@ public class Bat : Actor {
     collider = bc = gameObject.GetComponent<BoxCollider2D>();
     Tile.map.colliderTileLookup[collider] = this;
     Tile.map.AddCollisionEnter(collider, Hit);
-    bumpEffectorDist = (bc.size.x + 16f) / 2f;
+    bumpEffectorDist = (bc.size.x + Map.SCALE) / 2f;
     anim = Tile.map.AddAnim(renderer, Lib.inst.batScenes, "idle" + world + Tile.DIR_TO_STRING[facing]);
     prop |= Tile.Prop.STOMP_DEATH;
     Tile.map.actors.Add(this);

@@ -47,8 +47,7 @@ public class Checkpoint : StopPole {
   }
 
   public static Checkpoint Create(Pos p, Chunk chunk, bool hidden = false) {
-    var o = new Checkpoint(p, chunk, hidden);
-    return o;
+    return new Checkpoint(p, chunk, hidden);
   }
 
   public static string StateStr(State s) {
@@ -90,7 +89,7 @@ public class Checkpoint : StopPole {
           
           PopUp.CreatePopUp(PopUp.ID.CHECKPOINT_UNLOCK, 
             Tile.gc.popUpHolder.transform);
-          Tile.gc.state = global::GameController.State.CHECKPOINT_PROMPT;
+          Tile.gc.state = GameController.State.CHECKPOINT_PROMPT;
         }
         break;
       default:

@@ -37,18 +37,18 @@ public class EaseGfx : Gfx {
 	/// <summary>
 	/// This constructor does not set active, and holder must already be set or SetMove fails.
 	/// </summary>
-	public EaseGfx(Vector3 dest, Ease ease, int frames, Transit transit=0) : base(null) {
+	public EaseGfx(Vector3 dest, Ease ease, int frames, Transit transit=Transit.POSITION) : base(null) {
 		SetMove(dest, ease, frames, transit);
 	}
 
-	public EaseGfx(GameObject gameObject, Vector3 dest, Ease ease, int frames, Transit transit=0) : base(null) {
+	public EaseGfx(GameObject gameObject, Vector3 dest, Ease ease, int frames, Transit transit=Transit.POSITION) : base(null) {
 		this.gameObject = gameObject;
 		holder = gameObject.transform;
 		SetMove(dest, ease, frames, transit);
 		active = true;
 	}
 
-	public EaseGfx(GameObject gameObject, Vector3 start, Vector3 dest, Ease ease, int frames, Transit transit=0) : base(null) {
+	public EaseGfx(GameObject gameObject, Vector3 start, Vector3 dest, Ease ease, int frames, Transit transit=Transit.POSITION) : base(null) {
 		this.gameObject = gameObject;
 		holder = gameObject.transform;
 		SetMove(start, dest, ease, frames, transit);
@@ -113,13 +113,13 @@ public class EaseGfx : Gfx {
 		t ++;
 		// An axis with no change is left alone, so v keeps whatever value it had on that axis.
 		if(start.x != dest.x) {
-			v.x = (float) ease((double)t, (double)start.x, (double)(dest.x-start.x), (double)steps);
+			v.x = (float) ease(t, start.x, dest.x-start.x, steps);
 		}
 		if(start.y != dest.y) {
-			v.y = (float) ease((double)t, (double)start.y, (double)(dest.y-start.y), (double)steps);
+			v.y = (float) ease(t, start.y, dest.y-start.y, steps);
 		}
 		if(start.z != dest.z) {
-			v.z = (float) ease((double)t, (double)start.z, (double)(dest.z-start.z), (double)steps);
+			v.z = (float) ease(t, start.z, dest.z-start.z, steps);
 		}
 
 		// Frames before the last use the eased value; the last frame snaps to dest so rounding in

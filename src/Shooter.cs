@@ -22,7 +22,7 @@ public class Shooter : Actor {
     bc = collider as BoxCollider2D;
     switch(world){
       case Tile.World.A:
-        rayOffset = new Vector2(bc.offset.x, bc.offset.y);
+        rayOffset = bc.offset;
         break;
       case Tile.World.B:
         rayOffset = new Vector2(bc.offset.x, -bc.offset.y);
@@ -94,7 +94,6 @@ public class Shooter : Actor {
   public override void Reset(){
     if (!gameObject.activeInHierarchy){
       gameObject.SetActive(true);
-      BoxCollider2D bc = collider as BoxCollider2D;
       Vector3 colliderOffset = (Vector3)bc.offset;
       // The collider offset is mirrored for world B so the effect sits on the body.
       colliderOffset.y *= WORLD_SCALE[world];
