@@ -3,8 +3,9 @@ using UnityEngine;
 
 namespace GAF.Collections {
   /// <summary>
-  /// Pools of plain GameObjects: sprites, box and circle colliders, and one-way platforms (an
-  /// Effector2D with its BoxCollider2D). A pooled object is inactive, at the scene root and reset.
+  /// Pools of plain GameObjects: sprites, box and circle colliders, and one-way platforms (a
+  /// PlatformEffector2D with its BoxCollider2D). A pooled object is inactive, at the scene root
+  /// and reset.
   /// </summary>
   public static class Recycler {
     static Stack<SpriteRenderer> sprites = new Stack<SpriteRenderer>();
@@ -60,7 +61,7 @@ namespace GAF.Collections {
         GameObject o = Make("effector");
         BoxCollider2D box = o.AddComponent<BoxCollider2D>();
         box.usedByEffector = true;
-        e = o.AddComponent<Effector2D>();
+        e = o.AddComponent<PlatformEffector2D>();
         e.useColliderMask = true;
       }
       BoxCollider2D c = e.gameObject.GetComponent<BoxCollider2D>();

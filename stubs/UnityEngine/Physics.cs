@@ -154,11 +154,14 @@ namespace UnityEngine {
     }
   }
 
-  // One-way platform: the collider on this object stops bodies of colliderMask layers that
-  // come at it against its up direction from outside.
-  public class Effector2D : Behaviour {
+  public abstract class Effector2D : Behaviour {
     public bool useColliderMask { get; set; } = true;
     public int colliderMask { get; set; } = -1;
+  }
+
+  // One-way platform: the collider on this object stops bodies of colliderMask layers that
+  // come at it against its up direction from outside.
+  public class PlatformEffector2D : Effector2D {
   }
 
   public class Collision2D {
@@ -291,7 +294,7 @@ namespace UnityEngine {
     }
 
     static Effector2D OneWay(Collider2D c) {
-      Effector2D e = c.m_gameObject.GetComponent<Effector2D>();
+      Effector2D e = c.m_gameObject.GetComponent<PlatformEffector2D>();
       return e is not null && e.enabled ? e : null;
     }
 
