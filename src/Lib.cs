@@ -47,8 +47,8 @@ public class Lib : MonoBehaviour {
     "tileA", "tileB", "tileC", "floorA", "floorB", "ledgeA", "ledgeB", "flapUpA", "flapUpB",
     "flapDownA", "flapDownB", "playerA", "playerB", "detector", "playerSwap"
   };
-  static readonly string[] W = { "A", "B" };
-  static readonly string[] D = { "Left", "Right" };
+  static readonly string[] WORLDS = { "A", "B" };
+  static readonly string[] SIDES = { "Left", "Right" };
 
   Dictionary<string, int> layers;
   GameObject holder;
@@ -186,14 +186,14 @@ public class Lib : MonoBehaviour {
     batScenes = Set(); walkerScenes = Set(); cloudScenes = Set(); stopPoleScenes = Set();
     switchScenes = Set(); springScenes = Set();
 
-    foreach (string w in W) {
-      bool a = w == "A";
-      string ow = Other(w);
+    foreach (string w in WORLDS) {
+      bool isA = w == "A";
+      string otherWorld = Other(w);
       // World B turns the player over, so its sprite and colliders mirror in y.
       var turn = new Dictionary<int, Trans>() {
-        { 0, a ? new Trans() : new Trans(Quaternion.Euler(180, 0, 0), Vector3.one) }
+        { 0, isA ? new Trans() : new Trans(Quaternion.Euler(180, 0, 0), Vector3.one) }
       };
-      foreach (string d in D) {
+      foreach (string d in SIDES) {
         string wd = w + d;
         Loop(playerScenes, "walk" + wd, turn);
         Once(playerScenes, "walk" + wd + "Turn", FRAMES, "walk" + w + Other(d), turn);
@@ -204,7 +204,7 @@ public class Lib : MonoBehaviour {
         Loop(playerScenes, "stomp" + wd, turn);
         Once(playerScenes, "swapBegin" + wd, FRAMES, null, turn);
         // The swap waits for a scene holding "jumpUp" to start the rise into the other world.
-        Once(playerScenes, "swapCross" + wd, FRAMES, "jumpUp" + ow + d, turn);
+        Once(playerScenes, "swapCross" + wd, FRAMES, "jumpUp" + otherWorld + d, turn);
         Loop(playerScenes, "pipe" + wd, turn);
         Once(playerScenes, "die" + wd, 6, null, turn);
         Once(playerFxScenes, "jumpPuff" + wd, 5, null, turn);
@@ -224,16 +224,16 @@ public class Lib : MonoBehaviour {
       doorScenes["opening" + w] = new AnimScene(doorAOpening, false, null, "open" + w);
       doorScenes["closing" + w] = new AnimScene(doorAClosing, false, null, "closed" + w);
 
-      gemScenes["idle" + w] = new AnimScene(a ? gemA : gemB);
+      gemScenes["idle" + w] = new AnimScene(isA ? gemA : gemB);
       Loop(gemScenes, "collected" + w);
-      mineScenes["idle" + w] = new AnimScene(a ? mineA : mineB);
-      sawScenes["idle" + w] = new AnimScene(a ? sawA : sawB);
-      arrowScenes["idle" + w] = new AnimScene(a ? arrowA : arrowB);
-      flapScenes["idle" + w] = new AnimScene(a ? flapA : flapB);
+      mineScenes["idle" + w] = new AnimScene(isA ? mineA : mineB);
+      sawScenes["idle" + w] = new AnimScene(isA ? sawA : sawB);
+      arrowScenes["idle" + w] = new AnimScene(isA ? arrowA : arrowB);
+      flapScenes["idle" + w] = new AnimScene(isA ? flapA : flapB);
       Once(flapScenes, "flap" + w, FRAMES, "idle" + w);
-      springScenes["idle" + w] = new AnimScene(a ? springA : springB);
+      springScenes["idle" + w] = new AnimScene(isA ? springA : springB);
       Once(springScenes, "bounce" + w, FRAMES, "idle" + w);
-      if (a) {
+      if (isA) {
         floorLineScenes["idle" + w] = new AnimScene(floorLineHoriz);
       } else {
         Loop(floorLineScenes, "idle" + w);
