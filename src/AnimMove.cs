@@ -11,7 +11,7 @@ public class AnimMove : Anim
 	
 	public override void Main ()
 	{
-		// Moves only while more than a screen width short of the player's x; after that it stops.
+		// Moves only while less than a screen width ahead of the player's x; after that it stops.
 		if (transform.localPosition.x < gc.player.transform.localPosition.x + CameraControl.WIDTH) {
 			transform.position += speed;
 		}

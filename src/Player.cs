@@ -472,8 +472,8 @@ public class Player : Actor {
 		Chunk c = map.GetChunkAt(currentPos.x,1);
 		if(c != null) {
 			// Area switch keys are relative to the chunk origin.
-			currentPos.x += - c.x;
-			currentPos.y += - c.y;
+			currentPos.x -= c.x;
+			currentPos.y -= c.y;
 			Action f = null;
 			// simple, update switching Post.Switch
 			c.areaSwitch.TryGetValue(currentPos,out f);
