@@ -226,8 +226,8 @@ public class Map {
           } else {
             Debug.Log("COULD NOT LOAD: " + line);
           }
-          // prevCost carries the previous line's cost forward; a line without "+" passes 0 to the next
-          // chunk.
+          // prevCost carries the previous line's cost forward; a line without "+" passes 0 to the
+          // next chunk.
           prevCost = cost;
         }
       }
@@ -276,7 +276,6 @@ public class Map {
         }
       }
 
-      // Inner local chunkList shadows the static list, hence Map.chunkList below.
       if (GameController.inst == null || !GameController.inst.debugging) {
         TextAsset chunkListText = Resources.Load<TextAsset>("Levels/chunk-list");
         string[] lines = chunkListText.text.Split('\n');
